@@ -635,8 +635,13 @@ namespace Qualeno.FileSelect
         }
 
         /* as '検索' */
-        public void SearchFile()
+        public unsafe void SearchFile()
         {
+            uint hr = Module1.aiw(this.m_pFileSelectOpetion);
+            if (hr != 0)
+            {
+                Fire_Error(hr);
+            }
         }
 
         unsafe public void OnChangeSelectedItemList(std.ab* strSelectedItem)
@@ -742,6 +747,22 @@ namespace Qualeno.FileSelect
     {
         unsafe private CShellProxy* m_pShellProxy;
         string m_StrFilename;
+
+        public unsafe CMusicInfo(string filename)
+        {
+            this.m_StrFilename = filename;
+            this.m_pShellProxy = null;
+            CShellProxy* pShellProxy = (CShellProxy*)Module1.@new(8u);
+            try
+            {
+                this.m_pShellProxy = Module1.aua(pShellProxy, m_StrFilename);
+            }
+            catch
+            {
+                // A file that can't be opened leaves the proxy null.
+                Module1.delete((void*)pShellProxy);
+            }
+        }
 
         private void FFinalize()
         {
