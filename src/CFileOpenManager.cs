@@ -28,19 +28,13 @@ namespace Qualeno.FileSelect
                 || 0 != Module1.aiu(pOption, initDirectory))
             {
                 Fire_Error(0x80044103);
-                return;
             }
             Fire_TreeSelectionChange();
         }
 
         public unsafe void ChangeDirectory(string path)
         {
-            uint hr = Module1.aiu(this.m_pFileSelectOpetion, path);
-            if (hr != 0)
-            {
-                Fire_Error(hr);
-                return;
-            }
+            Fire_Error(Module1.aiu(this.m_pFileSelectOpetion, path));
             Fire_TreeSelectionChange();
         }
 
@@ -61,12 +55,7 @@ namespace Qualeno.FileSelect
         /* as フィルターの更新 */
         public unsafe void ChangeFileFilter(string flterString)
         {
-            uint hr = Module1.aiv(this.m_pFileSelectOpetion, flterString);
-            if (hr != 0)
-            {
-                Fire_Error(hr);
-                return;
-            }
+            Fire_Error(Module1.aiv(this.m_pFileSelectOpetion, flterString));
             SearchFile();
         }
 
@@ -116,10 +105,14 @@ namespace Qualeno.FileSelect
         }
 
         /* エラー通知 */
+        // A native step's nonzero code is raised, and so thrown as a FacadeException; 0 goes on.
         private void Fire_Error(uint errorId)
         {
-            GlobalObjects.g_MusicParam.ErrorId = errorId;
-            GlobalObjects.g_MusicHandler.raise_OnErrorHandler(this, GlobalObjects.g_MusicParam);
+            if (errorId != 0)
+            {
+                GlobalObjects.g_MusicParam.ErrorId = errorId;
+                GlobalObjects.g_MusicHandler.raise_OnErrorHandler(this, GlobalObjects.g_MusicParam);
+            }
         }
     }
 }

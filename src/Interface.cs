@@ -637,11 +637,7 @@ namespace Qualeno.FileSelect
         /* as '検索' */
         public unsafe void SearchFile()
         {
-            uint hr = Module1.aiw(this.m_pFileSelectOpetion);
-            if (hr != 0)
-            {
-                Fire_Error(hr);
-            }
+            Fire_Error(Module1.aiw(this.m_pFileSelectOpetion));
         }
 
         unsafe public void OnChangeSelectedItemList(std.ab* strSelectedItem)
