@@ -162,15 +162,15 @@ namespace Qualeno.FileSelect
         const uint GW_CHILD = 5u, WM_NOTIFY = 0x004E, WM_NCDESTROY = 0x0082, MAX_PATH = 260u;
         const uint WS_CHILD = 0x40000000, WS_VISIBLE = 0x10000000, WS_CLIPCHILDREN = 0x02000000, WS_TABSTOP = 0x00010000;
         const uint TVS_HASBUTTONS = 0x1, TVS_HASLINES = 0x2, TVS_LINESATROOT = 0x4, TVS_SHOWSELALWAYS = 0x20;
-        const uint LVS_LIST = 0x3, LVS_SINGLESEL = 0x4, LVS_SHOWSELALWAYS = 0x8, LVS_SHAREIMAGELISTS = 0x40;
-        const uint TVM_DELETEITEM = 0x1101, TVM_EXPAND = 0x1102, TVM_SETIMAGELIST = 0x1109, TVM_GETNEXTITEM = 0x110A;
+        const uint LVS_LIST = 0x3, LVS_SINGLESEL = 0x4, LVS_SHOWSELALWAYS = 0x8;
+        const uint TVM_DELETEITEM = 0x1101, TVM_EXPAND = 0x1102, TVM_GETNEXTITEM = 0x110A;
         const uint TVM_SELECTITEM = 0x110B, TVM_SETBKCOLOR = 0x111D, TVM_INSERTITEMW = 0x1132, TVM_GETITEMW = 0x113E;
-        const uint TVGN_ROOT = 0x0, TVGN_NEXT = 0x1, TVGN_CHILD = 0x4, TVGN_CARET = 0x9, TVE_EXPAND = 0x2, TVSIL_NORMAL = 0;
-        const uint TVIF_TEXT = 0x1, TVIF_IMAGE = 0x2, TVIF_PARAM = 0x4, TVIF_SELECTEDIMAGE = 0x20, TVIF_CHILDREN = 0x40;
+        const uint TVGN_ROOT = 0x0, TVGN_NEXT = 0x1, TVGN_CHILD = 0x4, TVGN_CARET = 0x9, TVE_EXPAND = 0x2;
+        const uint TVIF_TEXT = 0x1, TVIF_PARAM = 0x4, TVIF_CHILDREN = 0x40;
         const int TVN_SELCHANGEDW = -451, TVN_ITEMEXPANDINGW = -454, TVN_DELETEITEMW = -458, LVN_ITEMCHANGED = -101, NM_DBLCLK = -3;
-        const uint LVM_SETIMAGELIST = 0x1003, LVM_DELETEALLITEMS = 0x1009, LVM_INSERTITEMW = 0x104D, LVM_GETITEMTEXTW = 0x1073;
-        const uint LVIF_TEXT = 0x1, LVIF_IMAGE = 0x2, LVIS_SELECTED = 0x2, LVSIL_SMALL = 1;
-        const uint SHGFI_SMALLICON = 0x1, SHGFI_ICON = 0x100, SHGFI_SYSICONINDEX = 0x4000, BIF_RETURNONLYFSDIRS = 0x1;
+        const uint LVM_DELETEALLITEMS = 0x1009, LVM_INSERTITEMW = 0x104D, LVM_GETITEMTEXTW = 0x1073;
+        const uint LVIF_TEXT = 0x1, LVIS_SELECTED = 0x2;
+        const uint SHGFI_SMALLICON = 0x1, SHGFI_ICON = 0x100, BIF_RETURNONLYFSDIRS = 0x1;
         const string HostClass = "Qualeno.FileSelect.Host", OptionProp = "Qualeno.FileSelect.Option";
         static readonly IntPtr TVI_ROOT = new IntPtr(-0x10000), TVI_LAST = new IntPtr(-0xFFFE);
         // A filter's pattern holds no character that a Windows file name can't hold, but for * and ?.
@@ -269,7 +269,7 @@ namespace Qualeno.FileSelect
             HWND__* hParent = (bTree || hWnd == null) ? hWnd : agb(HostClass, WS_CLIPCHILDREN, hWnd);
             HWND__* hCtrl = (hParent == null) ? null : bTree
                 ? agb("SysTreeView32", WS_TABSTOP | TVS_HASBUTTONS | TVS_HASLINES | TVS_LINESATROOT | TVS_SHOWSELALWAYS, hParent)
-                : agb("SysListView32", WS_TABSTOP | LVS_LIST | LVS_SINGLESEL | LVS_SHOWSELALWAYS | LVS_SHAREIMAGELISTS, hParent);
+                : agb("SysListView32", WS_TABSTOP | LVS_LIST | LVS_SINGLESEL | LVS_SHOWSELALWAYS, hParent);
             if (hCtrl == null)
             {
                 if (hWnd != null)
@@ -363,10 +363,6 @@ namespace Qualeno.FileSelect
             }
             SetPropW(hTreeHost, OptionProp, (IntPtr)p);
             SetPropW(GetParent(p->m_hList), OptionProp, (IntPtr)p);
-            SHFILEINFOW info = new SHFILEINFOW();
-            IntPtr hImages = SHGetFileInfoW(Environment.SystemDirectory, 0, &info, (uint)sizeof(SHFILEINFOW), SHGFI_SYSICONINDEX | SHGFI_SMALLICON);
-            SendMessageW(p->m_hTree, TVM_SETIMAGELIST, (IntPtr)TVSIL_NORMAL, hImages);
-            SendMessageW(p->m_hList, LVM_SETIMAGELIST, (IntPtr)LVSIL_SMALL, hImages);
             aiy(p, p->m_crTreeBk);
             p->m_bTreeUpdating = 1;
             try
@@ -433,14 +429,12 @@ namespace Qualeno.FileSelect
             {
                 return 0x80044100;
             }
-            string directory = new string(p->m_pDirectory);
             SendMessageW(p->m_hList, LVM_DELETEALLITEMS, IntPtr.Zero, IntPtr.Zero);
             for (int i = 0; i < names.Length; i++)
             {
                 LVITEMW item = new LVITEMW();
-                item.mask = LVIF_TEXT | LVIF_IMAGE;
+                item.mask = LVIF_TEXT;
                 item.iItem = i;
-                item.iImage = ajj(Path.Combine(directory, names[i]));
                 fixed (char* pName = names[i])
                 {
                     item.pszText = pName;
@@ -497,8 +491,7 @@ namespace Qualeno.FileSelect
                 TVINSERTSTRUCTW insert = new TVINSERTSTRUCTW();
                 insert.hParent = hParent;
                 insert.hInsertAfter = TVI_LAST;
-                insert.item.mask = TVIF_TEXT | TVIF_IMAGE | TVIF_SELECTEDIMAGE | TVIF_CHILDREN | TVIF_PARAM;
-                insert.item.iImage = insert.item.iSelectedImage = ajj(folder);
+                insert.item.mask = TVIF_TEXT | TVIF_CHILDREN | TVIF_PARAM;
                 insert.item.cChildren = 1;
                 insert.item.lParam = Marshal.StringToHGlobalUni(folder);   // freed on TVN_DELETEITEM
                 fixed (char* pText = (hParent == IntPtr.Zero) ? folder : Path.GetFileName(folder))
@@ -629,14 +622,6 @@ namespace Qualeno.FileSelect
             info.pszDisplayName = pName;
             info.ulFlags = BIF_RETURNONLYFSDIRS;
             return SHBrowseForFolderW(&info);
-        }
-
-        // The index of a path's small icon in the system image list.
-        static int ajj(string path)
-        {
-            SHFILEINFOW info = new SHFILEINFOW();
-            SHGetFileInfoW(path, 0, &info, (uint)sizeof(SHFILEINFOW), SHGFI_SYSICONINDEX | SHGFI_SMALLICON);
-            return info.iIcon;
         }
 
         // Replaces a string that the option holds.
