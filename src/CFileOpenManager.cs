@@ -23,9 +23,9 @@ namespace Qualeno.FileSelect
             m_FileTree.AttachWindowHandler(this);
             m_FileList.AttachWindowHandler(this);
             CFileSelectOpetion* pOption = this.m_pFileSelectOpetion;
-            if (0 != Module1.ait(pOption, m_TreeHwnd, m_ListHwnd, this)
-                || 0 != Module1.aiv(pOption, initFilterString)
-                || 0 != Module1.aiu(pOption, initDirectory))
+            if (0 != Module1.LoadOption(pOption, m_TreeHwnd, m_ListHwnd, this)
+                || 0 != Module1.ChangeFileFilter(pOption, initFilterString)
+                || 0 != Module1.ChangeDirectory(pOption, initDirectory))
             {
                 Fire_Error(0x80044103);
             }
@@ -34,7 +34,7 @@ namespace Qualeno.FileSelect
 
         public unsafe void ChangeDirectory(string path)
         {
-            Fire_Error(Module1.aiu(this.m_pFileSelectOpetion, path));
+            Fire_Error(Module1.ChangeDirectory(this.m_pFileSelectOpetion, path));
             Fire_TreeSelectionChange();
         }
 
@@ -55,14 +55,14 @@ namespace Qualeno.FileSelect
         /* as フィルターの更新 */
         public unsafe void ChangeFileFilter(string flterString)
         {
-            Fire_Error(Module1.aiv(this.m_pFileSelectOpetion, flterString));
+            Fire_Error(Module1.ChangeFileFilter(this.m_pFileSelectOpetion, flterString));
             SearchFile();
         }
 
         /* as フォルダを選択 */
         public unsafe void SelectFolder()
         {
-            IntPtr pidl = Module1.ajh(this.m_TreeHwnd);
+            IntPtr pidl = Module1.BrowseForFolder(this.m_TreeHwnd);
             if (pidl == IntPtr.Zero)
             {
                 return;
@@ -83,7 +83,7 @@ namespace Qualeno.FileSelect
         public unsafe void SetTreeBackground(ValueType color)
         {
             System.Windows.Media.Color c = (System.Windows.Media.Color)color;
-            Module1.aiy(this.m_pFileSelectOpetion, (uint)(c.R | c.G << 8 | c.B << 16));
+            Module1.SetTreeBackground(this.m_pFileSelectOpetion, (uint)(c.R | c.G << 8 | c.B << 16));
         }
 
         private unsafe void C_FFinalize()
@@ -91,7 +91,7 @@ namespace Qualeno.FileSelect
             CFileSelectOpetion* pOption = this.m_pFileSelectOpetion;
             if (pOption != null)
             {
-                Module1.ais(pOption);
+                Module1.ReleaseOption(pOption);
                 Module1.delete((void*)pOption);
                 this.m_pFileSelectOpetion = (CFileSelectOpetion*)System.IntPtr.Zero.ToPointer();
             }
@@ -101,7 +101,7 @@ namespace Qualeno.FileSelect
         private unsafe void Fire_TreeSelectionChange()
         {
             CFileSelectOpetion* pOption = this.m_pFileSelectOpetion;
-            m_FileTree.SelectedItem = new TreeItem(new string(pOption->m_pDirectory), Module1.aix(pOption));
+            m_FileTree.SelectedItem = new TreeItem(new string(pOption->m_pDirectory), Module1.GetDirectoryIcon(pOption));
         }
 
         /* エラー通知 */

@@ -73,7 +73,7 @@ namespace Qualeno.FileSelect
                 CCreateWindow* pCreate = (CCreateWindow*)Module1.@new(12u);
                 try
                 {
-                    this.m_ListWindowCreate = (pCreate != null) ? Module1.afz(pCreate) : null;
+                    this.m_ListWindowCreate = (pCreate != null) ? Module1.InitCreateWindow(pCreate) : null;
                 }
                 catch
                 {
@@ -107,7 +107,7 @@ namespace Qualeno.FileSelect
             CCreateWindow* pCreate = this.m_ListWindowCreate;
             if (pCreate != null)
             {
-                Module1.aga(pCreate);
+                Module1.ReleaseCreateWindow(pCreate);
                 Module1.delete((void*)pCreate);
                 this.m_ListWindowCreate = (CCreateWindow*)System.IntPtr.Zero.ToPointer();
             }
@@ -216,12 +216,12 @@ namespace Qualeno.FileSelect
 
             // A nonzero result from creation means failure; a zero handle is then returned to WPF
             // and m_hWnd stays unset.
-            if (0 != Module1.agc(m_ListWindowCreate, pHandle))
+            if (0 != Module1.CreateHostWindow(m_ListWindowCreate, pHandle))
             {
                 return hwndResult;
             }
 
-            HWND__* hWndCreated = Module1.agf(m_ListWindowCreate);
+            HWND__* hWndCreated = Module1.GetHostWindow(m_ListWindowCreate);
             System.IntPtr pCreated = new System.IntPtr(hWndCreated);
             hwndResult = new HandleRef(this, pCreated);
             this.m_hWnd = hWndCreated;
@@ -399,7 +399,7 @@ namespace Qualeno.FileSelect
                 CCreateWindow* pCreate = (CCreateWindow*)Module1.@new(12u);
                 try
                 {
-                    this.m_TreeWindowCreate = (pCreate != null) ? Module1.afz(pCreate) : null;
+                    this.m_TreeWindowCreate = (pCreate != null) ? Module1.InitCreateWindow(pCreate) : null;
                 }
                 catch
                 {
@@ -431,7 +431,7 @@ namespace Qualeno.FileSelect
             CCreateWindow* pCreate = this.m_TreeWindowCreate;
             if (pCreate != null)
             {
-                Module1.aga(pCreate);
+                Module1.ReleaseCreateWindow(pCreate);
                 Module1.delete((void*)pCreate);
                 this.m_TreeWindowCreate = (CCreateWindow*)System.IntPtr.Zero.ToPointer();
             }
@@ -488,12 +488,12 @@ namespace Qualeno.FileSelect
             HWND__* pHandle = ((HWND__*)pHandleRef.ToPointer());
             // The tree sets this flag on its creator before creating the window; the list does
             // not.
-            Module1.age(m_TreeWindowCreate, true);
-            if (0 != Module1.agc(m_TreeWindowCreate, pHandle))
+            Module1.SetTree(m_TreeWindowCreate, true);
+            if (0 != Module1.CreateHostWindow(m_TreeWindowCreate, pHandle))
             {
                 return hwndResult;
             }
-            HWND__* hWndCreated = Module1.agf(m_TreeWindowCreate);
+            HWND__* hWndCreated = Module1.GetHostWindow(m_TreeWindowCreate);
             System.IntPtr pCreated = new System.IntPtr(hWndCreated);
             hwndResult = new HandleRef(this, pCreated);
             this.m_hWnd = hWndCreated;
@@ -603,7 +603,7 @@ namespace Qualeno.FileSelect
             {
                 // A null allocation leaves the option pointer null, and the position callbacks
                 // then silently do nothing.
-                this.m_pFileSelectOpetion = (pOption != null) ? Module1.air(pOption) : null;
+                this.m_pFileSelectOpetion = (pOption != null) ? Module1.InitOption(pOption) : null;
             }
             catch
             {
@@ -637,7 +637,7 @@ namespace Qualeno.FileSelect
         /* as '検索' */
         public unsafe void SearchFile()
         {
-            Fire_Error(Module1.aiw(this.m_pFileSelectOpetion));
+            Fire_Error(Module1.SearchFile(this.m_pFileSelectOpetion));
         }
 
         unsafe public void OnChangeSelectedItemList(std.ab* strSelectedItem)
@@ -696,7 +696,7 @@ namespace Qualeno.FileSelect
             CFileSelectOpetion* pOption = this.m_pFileSelectOpetion;
             if (pOption != null)
             {
-                Module1.akv(pOption, ref rcList);
+                Module1.MoveList(pOption, ref rcList);
             }
         }
 
@@ -706,7 +706,7 @@ namespace Qualeno.FileSelect
             CFileSelectOpetion* pOption = this.m_pFileSelectOpetion;
             if (pOption != null)
             {
-                Module1.akw(pOption, ref rcTree);
+                Module1.MoveTree(pOption, ref rcTree);
             }
         }
 
@@ -751,7 +751,7 @@ namespace Qualeno.FileSelect
             CShellProxy* pShellProxy = (CShellProxy*)Module1.@new(8u);
             try
             {
-                this.m_pShellProxy = Module1.aua(pShellProxy, m_StrFilename);
+                this.m_pShellProxy = Module1.OpenMusicFile(pShellProxy, m_StrFilename);
             }
             catch
             {
@@ -770,7 +770,7 @@ namespace Qualeno.FileSelect
             CShellProxy* pShellProxy = this.m_pShellProxy;
             if (pShellProxy != null)
             {
-                Module1.aub(pShellProxy);
+                Module1.CloseMusicFile(pShellProxy);
                 Module1.delete((void*)pShellProxy);
                 this.m_pShellProxy = (CShellProxy*)System.IntPtr.Zero.ToPointer();
             }
@@ -784,7 +784,7 @@ namespace Qualeno.FileSelect
             CShellProxy* pShellProxy = this.m_pShellProxy;
             if (pShellProxy != null)
             {
-                return Module1.auc(pShellProxy, propertyID);
+                return Module1.GetMusicProperty(pShellProxy, propertyID);
             }
             return String.Empty;
         }

@@ -176,7 +176,7 @@ namespace Qualeno.FileSelect
         // A filter's pattern holds no character that a Windows file name can't hold, but for * and ?.
         static readonly char[] s_InvalidPatternChars = "\"<>|:/\\".ToCharArray();
         // The host windows' procedure, kept alive as long as their class is registered.
-        static readonly WNDPROC s_WndProc = agd;
+        static readonly WNDPROC s_WndProc = HostWindowProc;
         static ushort s_HostAtom;
 
         internal static void* @new(uint size)
@@ -190,7 +190,7 @@ namespace Qualeno.FileSelect
         }
 
         #region std.ab
-        internal static std.ab* aca(std.ab* pStr, string text)
+        internal static std.ab* InitString(std.ab* pStr, string text)
         {
             uint length = (uint)text.Length;
             pStr->m_nSize = length;
@@ -204,7 +204,7 @@ namespace Qualeno.FileSelect
             return pStr;
         }
 
-        internal static void acb(std.ab* pStr)
+        internal static void FreeString(std.ab* pStr)
         {
             if (8u <= pStr->m_nCapacity)
             {
@@ -214,14 +214,14 @@ namespace Qualeno.FileSelect
         #endregion
 
         #region CCreateWindow
-        internal static CCreateWindow* afz(CCreateWindow* pCreate)
+        internal static CCreateWindow* InitCreateWindow(CCreateWindow* pCreate)
         {
             pCreate->m_hWnd = null;
             pCreate->m_bTree = 0;
             return pCreate;
         }
 
-        internal static void aga(CCreateWindow* pCreate)
+        internal static void ReleaseCreateWindow(CCreateWindow* pCreate)
         {
             if (pCreate->m_hWnd != null && IsWindow(pCreate->m_hWnd) != 0)
             {
@@ -231,7 +231,7 @@ namespace Qualeno.FileSelect
         }
 
         // A visible child window of the given class.
-        static HWND__* agb(string className, uint style, HWND__* hWndParent)
+        static HWND__* CreateChildWindow(string className, uint style, HWND__* hWndParent)
         {
             return CreateWindowExW(0, className, "", WS_CHILD | WS_VISIBLE | style, 0, 0, 0, 0, hWndParent,
                 IntPtr.Zero, Marshal.GetHINSTANCE(typeof(Module1).Module), IntPtr.Zero);
@@ -241,7 +241,7 @@ namespace Qualeno.FileSelect
         /// Creates the host window as a child of hWndParent, and in it the tree, or a window of the
         /// host's class that holds the list; 0 on success.
         /// </summary>
-        internal static int agc(CCreateWindow* pCreate, HWND__* hWndParent)
+        internal static int CreateHostWindow(CCreateWindow* pCreate, HWND__* hWndParent)
         {
             if (s_HostAtom == 0)
             {
@@ -265,11 +265,11 @@ namespace Qualeno.FileSelect
                 }
             }
             bool bTree = pCreate->m_bTree != 0;
-            HWND__* hWnd = agb(HostClass, WS_CLIPCHILDREN, hWndParent);
-            HWND__* hParent = (bTree || hWnd == null) ? hWnd : agb(HostClass, WS_CLIPCHILDREN, hWnd);
+            HWND__* hWnd = CreateChildWindow(HostClass, WS_CLIPCHILDREN, hWndParent);
+            HWND__* hParent = (bTree || hWnd == null) ? hWnd : CreateChildWindow(HostClass, WS_CLIPCHILDREN, hWnd);
             HWND__* hCtrl = (hParent == null) ? null : bTree
-                ? agb("SysTreeView32", WS_TABSTOP | TVS_HASBUTTONS | TVS_HASLINES | TVS_LINESATROOT | TVS_SHOWSELALWAYS, hParent)
-                : agb("SysListView32", WS_TABSTOP | LVS_LIST | LVS_SINGLESEL | LVS_SHOWSELALWAYS, hParent);
+                ? CreateChildWindow("SysTreeView32", WS_TABSTOP | TVS_HASBUTTONS | TVS_HASLINES | TVS_LINESATROOT | TVS_SHOWSELALWAYS, hParent)
+                : CreateChildWindow("SysListView32", WS_TABSTOP | LVS_LIST | LVS_SINGLESEL | LVS_SHOWSELALWAYS, hParent);
             if (hCtrl == null)
             {
                 if (hWnd != null)
@@ -287,13 +287,13 @@ namespace Qualeno.FileSelect
         /// load set on the window. Nothing throws out of it: a failed change was already raised as a
         /// FacadeException, and ends here.
         /// </summary>
-        static IntPtr agd(HWND__* hWnd, uint msg, IntPtr wParam, IntPtr lParam)
+        static IntPtr HostWindowProc(HWND__* hWnd, uint msg, IntPtr wParam, IntPtr lParam)
         {
             try
             {
                 if (msg == WM_NOTIFY)
                 {
-                    aje((CFileSelectOpetion*)GetPropW(hWnd, OptionProp), (NMHDR*)lParam);
+                    OnNotify((CFileSelectOpetion*)GetPropW(hWnd, OptionProp), (NMHDR*)lParam);
                 }
                 else if (msg == WM_NCDESTROY)
                 {
@@ -306,26 +306,26 @@ namespace Qualeno.FileSelect
             return DefWindowProcW(hWnd, msg, wParam, lParam);
         }
 
-        internal static void age(CCreateWindow* pCreate, bool bTree)
+        internal static void SetTree(CCreateWindow* pCreate, bool bTree)
         {
             pCreate->m_bTree = bTree ? 1 : 0;
         }
 
-        internal static HWND__* agf(CCreateWindow* pCreate)
+        internal static HWND__* GetHostWindow(CCreateWindow* pCreate)
         {
             return pCreate->m_hWnd;
         }
         #endregion
 
         #region CFileSelectOpetion
-        internal static CFileSelectOpetion* air(CFileSelectOpetion* p)
+        internal static CFileSelectOpetion* InitOption(CFileSelectOpetion* p)
         {
             *p = new CFileSelectOpetion();
             p->m_crTreeBk = 0xFFFFFFFF;
             return p;
         }
 
-        internal static void ais(CFileSelectOpetion* p)
+        internal static void ReleaseOption(CFileSelectOpetion* p)
         {
             // Windows that outlive the option no longer reach it.
             if (p->m_hTree != null)
@@ -341,15 +341,15 @@ namespace Qualeno.FileSelect
             {
                 DestroyIcon(p->m_hIcon);
             }
-            ajk(&p->m_pDirectory, null);
-            ajk(&p->m_pFilter, null);
+            ReplaceText(&p->m_pDirectory, null);
+            ReplaceText(&p->m_pFilter, null);
         }
 
         /// <summary>
         /// Takes the controls of the hosted windows and the manager that they call back, fills the
         /// tree with the drives and makes the controls fill their hosts.
         /// </summary>
-        internal static uint ait(CFileSelectOpetion* p, HWND__* hTreeHost, HWND__* hListHost, CFileOpenManager manager)
+        internal static uint LoadOption(CFileSelectOpetion* p, HWND__* hTreeHost, HWND__* hListHost, CFileOpenManager manager)
         {
             if (hTreeHost == null || hListHost == null)
             {
@@ -363,12 +363,12 @@ namespace Qualeno.FileSelect
             }
             SetPropW(hTreeHost, OptionProp, (IntPtr)p);
             SetPropW(GetParent(p->m_hList), OptionProp, (IntPtr)p);
-            aiy(p, p->m_crTreeBk);
+            SetTreeBackground(p, p->m_crTreeBk);
             p->m_bTreeUpdating = 1;
             try
             {
                 SendMessageW(p->m_hTree, TVM_DELETEITEM, IntPtr.Zero, TVI_ROOT);
-                ajb(p, IntPtr.Zero, Directory.GetLogicalDrives());
+                InsertFolders(p, IntPtr.Zero, Directory.GetLogicalDrives());
             }
             finally
             {
@@ -376,37 +376,37 @@ namespace Qualeno.FileSelect
             }
             int* pRect = stackalloc int[4];
             GetClientRect(hTreeHost, pRect);
-            ajg(p->m_hTree, 1, pRect[2], pRect[3]);
+            ResizeControl(p->m_hTree, 1, pRect[2], pRect[3]);
             GetClientRect(hListHost, pRect);
-            ajg(p->m_hList, 2, pRect[2], pRect[3]);
+            ResizeControl(p->m_hList, 2, pRect[2], pRect[3]);
             return 0;
         }
 
         /// <summary>
         /// Makes path the current folder, selects it in the tree once loaded and refills the list.
         /// </summary>
-        internal static uint aiu(CFileSelectOpetion* p, string path)
+        internal static uint ChangeDirectory(CFileSelectOpetion* p, string path)
         {
             if (!Directory.Exists(path))
             {
                 return 0x80044102;
             }
             path = Path.GetFullPath(path);
-            ajk(&p->m_pDirectory, path);
+            ReplaceText(&p->m_pDirectory, path);
             if (p->m_hTree != null)
             {
-                ajc(p, path);
+                SelectTreeFolder(p, path);
             }
-            return aiw(p);
+            return SearchFile(p);
         }
 
-        internal static uint aiv(CFileSelectOpetion* p, string filter)
+        internal static uint ChangeFileFilter(CFileSelectOpetion* p, string filter)
         {
-            if (aja(filter) == null)
+            if (SplitFilter(filter) == null)
             {
                 return 0x80044101;
             }
-            ajk(&p->m_pFilter, filter);
+            ReplaceText(&p->m_pFilter, filter);
             return 0;
         }
 
@@ -414,7 +414,7 @@ namespace Qualeno.FileSelect
         /// Searches the current folder with the current filter and refills the list; before the
         /// load there is no list to fill.
         /// </summary>
-        internal static uint aiw(CFileSelectOpetion* p)
+        internal static uint SearchFile(CFileSelectOpetion* p)
         {
             if (p->m_hList == null)
             {
@@ -423,7 +423,7 @@ namespace Qualeno.FileSelect
             string[] names;
             try
             {
-                names = aiz(p);
+                names = FindFiles(p);
             }
             catch (Exception)
             {
@@ -445,7 +445,7 @@ namespace Qualeno.FileSelect
         }
 
         // The small shell icon of the current folder; the one handed out before is destroyed.
-        internal static IntPtr aix(CFileSelectOpetion* p)
+        internal static IntPtr GetDirectoryIcon(CFileSelectOpetion* p)
         {
             SHFILEINFOW info = new SHFILEINFOW();
             SHGetFileInfoW(new string(p->m_pDirectory), 0, &info, (uint)sizeof(SHFILEINFOW), SHGFI_ICON | SHGFI_SMALLICON);
@@ -457,7 +457,7 @@ namespace Qualeno.FileSelect
         }
 
         // The tree's background, kept for the load when the tree is not loaded yet.
-        internal static void aiy(CFileSelectOpetion* p, uint crBack)
+        internal static void SetTreeBackground(CFileSelectOpetion* p, uint crBack)
         {
             p->m_crTreeBk = crBack;
             if (p->m_hTree != null)
@@ -467,16 +467,16 @@ namespace Qualeno.FileSelect
         }
 
         // The names of the current folder's files that match a pattern of the current filter, sorted.
-        internal static string[] aiz(CFileSelectOpetion* p)
+        internal static string[] FindFiles(CFileSelectOpetion* p)
         {
             string directory = new string(p->m_pDirectory);
-            return aja(new string(p->m_pFilter)).SelectMany(pattern => Directory.GetFiles(directory, pattern))
+            return SplitFilter(new string(p->m_pFilter)).SelectMany(pattern => Directory.GetFiles(directory, pattern))
                 .Select(Path.GetFileName).Distinct(StringComparer.OrdinalIgnoreCase)
                 .OrderBy(name => name, StringComparer.OrdinalIgnoreCase).ToArray();
         }
 
         // The patterns of a filter such as "*.mp3;*.wav", or null for a filter that can't be used.
-        static string[] aja(string filter)
+        static string[] SplitFilter(string filter)
         {
             string[] patterns = (filter ?? "").Split(';').Select(s => s.Trim()).Where(s => s.Length != 0).ToArray();
             return (patterns.Length == 0 || patterns.Any(s => s.IndexOfAny(s_InvalidPatternChars) >= 0)) ? null : patterns;
@@ -484,7 +484,7 @@ namespace Qualeno.FileSelect
 
         // Adds a tree item for each folder under hParent (the root when zero); a folder's
         // subfolders are added when it is first expanded.
-        static void ajb(CFileSelectOpetion* p, IntPtr hParent, string[] folders)
+        static void InsertFolders(CFileSelectOpetion* p, IntPtr hParent, string[] folders)
         {
             foreach (string folder in folders)
             {
@@ -504,7 +504,7 @@ namespace Qualeno.FileSelect
 
         // Expands the tree down to path and selects it, or the nearest of its folders that the
         // tree holds.
-        static void ajc(CFileSelectOpetion* p, string path)
+        static void SelectTreeFolder(CFileSelectOpetion* p, string path)
         {
             string target = path.TrimEnd('\\') + "\\";
             IntPtr hFound = IntPtr.Zero;
@@ -514,7 +514,7 @@ namespace Qualeno.FileSelect
                 IntPtr hItem = SendMessageW(p->m_hTree, TVM_GETNEXTITEM, (IntPtr)TVGN_ROOT, IntPtr.Zero);
                 while (hItem != IntPtr.Zero)
                 {
-                    string item = ajd(p, hItem).TrimEnd('\\') + "\\";
+                    string item = GetItemFolder(p, hItem).TrimEnd('\\') + "\\";
                     uint next = TVGN_NEXT;
                     if (target.StartsWith(item, StringComparison.OrdinalIgnoreCase))
                     {
@@ -537,7 +537,7 @@ namespace Qualeno.FileSelect
         }
 
         // The folder of a tree item.
-        static string ajd(CFileSelectOpetion* p, IntPtr hItem)
+        static string GetItemFolder(CFileSelectOpetion* p, IntPtr hItem)
         {
             TVITEMW item = new TVITEMW();
             item.mask = TVIF_PARAM;
@@ -547,7 +547,7 @@ namespace Qualeno.FileSelect
         }
 
         // The controls' notifications.
-        static void aje(CFileSelectOpetion* p, NMHDR* pHdr)
+        static void OnNotify(CFileSelectOpetion* p, NMHDR* pHdr)
         {
             NMTREEVIEWW* pTree = (NMTREEVIEWW*)pHdr;
             NMLISTVIEW* pList = (NMLISTVIEW*)pHdr;
@@ -563,22 +563,22 @@ namespace Qualeno.FileSelect
             if (pHdr->code == TVN_ITEMEXPANDINGW
                 && IntPtr.Zero == SendMessageW(p->m_hTree, TVM_GETNEXTITEM, (IntPtr)TVGN_CHILD, pTree->itemNew.hItem))
             {
-                ajb(p, pTree->itemNew.hItem, Directory.GetDirectories(new string((char*)pTree->itemNew.lParam)));
+                InsertFolders(p, pTree->itemNew.hItem, Directory.GetDirectories(new string((char*)pTree->itemNew.lParam)));
             }
             else if (pHdr->code == TVN_SELCHANGEDW && p->m_bTreeUpdating == 0 && pTree->itemNew.lParam != IntPtr.Zero)
             {
                 // A folder selected by hand: the same as ChangeDirectory.
-                ajm(p).ChangeDirectory(new string((char*)pTree->itemNew.lParam));
+                GetManager(p).ChangeDirectory(new string((char*)pTree->itemNew.lParam));
             }
             else if ((pHdr->code == NM_DBLCLK || (pHdr->code == LVN_ITEMCHANGED
                 && (pList->uNewState & ~pList->uOldState & LVIS_SELECTED) != 0)) && pHdr->hwndFrom == p->m_hList && pList->iItem >= 0)
             {
-                ajf(p, pList->iItem, pHdr->code == NM_DBLCLK);
+                NotifyListItem(p, pList->iItem, pHdr->code == NM_DBLCLK);
             }
         }
 
         // Hands the full path of a list item to the manager as a native string.
-        static void ajf(CFileSelectOpetion* p, int iItem, bool bDoubleClick)
+        static void NotifyListItem(CFileSelectOpetion* p, int iItem, bool bDoubleClick)
         {
             char* pName = stackalloc char[(int)MAX_PATH];
             LVITEMW item = new LVITEMW();
@@ -586,26 +586,26 @@ namespace Qualeno.FileSelect
             item.cchTextMax = (int)MAX_PATH;
             SendMessageW(p->m_hList, LVM_GETITEMTEXTW, (IntPtr)iItem, (IntPtr)(&item));
             std.ab str;
-            aca(&str, Path.Combine(new string(p->m_pDirectory), new string(pName)));
+            InitString(&str, Path.Combine(new string(p->m_pDirectory), new string(pName)));
             try
             {
                 if (bDoubleClick)
                 {
-                    ajm(p).OnDoubleClickItemList(&str);
+                    GetManager(p).OnDoubleClickItemList(&str);
                 }
                 else
                 {
-                    ajm(p).OnChangeSelectedItemList(&str);
+                    GetManager(p).OnChangeSelectedItemList(&str);
                 }
             }
             finally
             {
-                acb(&str);
+                FreeString(&str);
             }
         }
 
         // Sizes a control and the windows above it, levels in all, to cx by cy.
-        static void ajg(HWND__* hCtrl, int levels, int cx, int cy)
+        static void ResizeControl(HWND__* hCtrl, int levels, int cx, int cy)
         {
             for (; levels > 0 && hCtrl != null; levels--, hCtrl = GetParent(hCtrl))
             {
@@ -614,7 +614,7 @@ namespace Qualeno.FileSelect
         }
 
         // The system's folder browser; the chosen folder's item id list, or zero when cancelled.
-        internal static IntPtr ajh(HWND__* hOwner)
+        internal static IntPtr BrowseForFolder(HWND__* hOwner)
         {
             char* pName = stackalloc char[(int)MAX_PATH];
             BROWSEINFOW info = new BROWSEINFOW();
@@ -625,7 +625,7 @@ namespace Qualeno.FileSelect
         }
 
         // Replaces a string that the option holds.
-        static void ajk(char** ppText, string text)
+        static void ReplaceText(char** ppText, string text)
         {
             if (*ppText != null)
             {
@@ -634,31 +634,31 @@ namespace Qualeno.FileSelect
             *ppText = (text == null) ? null : (char*)Marshal.StringToHGlobalUni(text);
         }
 
-        static CFileOpenManager ajm(CFileSelectOpetion* p)
+        static CFileOpenManager GetManager(CFileSelectOpetion* p)
         {
             return (CFileOpenManager)GCHandle.FromIntPtr(p->m_hManager).Target;
         }
 
-        internal static void akv(CFileSelectOpetion* p, ref System.Windows.Rect rcList)
+        internal static void MoveList(CFileSelectOpetion* p, ref System.Windows.Rect rcList)
         {
-            ajg(p->m_hList, 2, (int)rcList.Width, (int)rcList.Height);
+            ResizeControl(p->m_hList, 2, (int)rcList.Width, (int)rcList.Height);
         }
 
-        internal static void akw(CFileSelectOpetion* p, ref System.Windows.Rect rcTree)
+        internal static void MoveTree(CFileSelectOpetion* p, ref System.Windows.Rect rcTree)
         {
-            ajg(p->m_hTree, 1, (int)rcTree.Width, (int)rcTree.Height);
+            ResizeControl(p->m_hTree, 1, (int)rcTree.Width, (int)rcTree.Height);
         }
         #endregion
 
         #region CShellProxy
         // Opens the file and reads its tags; throws when it can't be read.
-        internal static CShellProxy* aua(CShellProxy* pProxy, string filename)
+        internal static CShellProxy* OpenMusicFile(CShellProxy* pProxy, string filename)
         {
             pProxy->m_hFile = GCHandle.ToIntPtr(GCHandle.Alloc(TagLib.File.Create(filename)));
             return pProxy;
         }
 
-        internal static void aub(CShellProxy* pProxy)
+        internal static void CloseMusicFile(CShellProxy* pProxy)
         {
             GCHandle hFile = GCHandle.FromIntPtr(pProxy->m_hFile);
             ((TagLib.File)hFile.Target).Dispose();
@@ -666,7 +666,7 @@ namespace Qualeno.FileSelect
         }
 
         // A string for Title, Artist and Album, a TimeSpan for Duration.
-        internal static object auc(CShellProxy* pProxy, MusicInfoPropertyID propertyID)
+        internal static object GetMusicProperty(CShellProxy* pProxy, MusicInfoPropertyID propertyID)
         {
             TagLib.File file = (TagLib.File)GCHandle.FromIntPtr(pProxy->m_hFile).Target;
             switch (propertyID)

@@ -50,19 +50,19 @@ namespace Qualeno.FileSelect.Tests
             {
                 File.WriteAllText(Path.Combine(dir, name), "");
             }
-            var pOption = Module1.air((CFileSelectOpetion*)Module1.@new(68u));
+            var pOption = Module1.InitOption((CFileSelectOpetion*)Module1.@new(68u));
             try
             {
-                Assert.Equal(0x80044101u, Module1.aiv(pOption, " ; "));
-                Assert.Equal(0x80044101u, Module1.aiv(pOption, "Music|*.mp3"));
-                Assert.Equal(0x80044102u, Module1.aiu(pOption, Path.Combine(dir, "missing")));
-                Assert.Equal(0u, Module1.aiv(pOption, "*.mp3; *.wav;a*"));
-                Assert.Equal(0u, Module1.aiu(pOption, dir));
-                Assert.Equal(new[] { "a.mp3", "b.wav" }, Module1.aiz(pOption));
+                Assert.Equal(0x80044101u, Module1.ChangeFileFilter(pOption, " ; "));
+                Assert.Equal(0x80044101u, Module1.ChangeFileFilter(pOption, "Music|*.mp3"));
+                Assert.Equal(0x80044102u, Module1.ChangeDirectory(pOption, Path.Combine(dir, "missing")));
+                Assert.Equal(0u, Module1.ChangeFileFilter(pOption, "*.mp3; *.wav;a*"));
+                Assert.Equal(0u, Module1.ChangeDirectory(pOption, dir));
+                Assert.Equal(new[] { "a.mp3", "b.wav" }, Module1.FindFiles(pOption));
             }
             finally
             {
-                Module1.ais(pOption);
+                Module1.ReleaseOption(pOption);
                 Module1.delete(pOption);
                 Directory.Delete(dir, true);
             }
