@@ -640,7 +640,7 @@ namespace Qualeno.FileSelect
             Fire_Error(Module1.SearchFile(this.m_pFileSelectOpetion));
         }
 
-        unsafe public void OnChangeSelectedItemList(std.ab* strSelectedItem)
+        unsafe public void OnChangeSelectedItemList(std.wstring* strSelectedItem)
         {
             //null チェック
             if ((object)m_FileList != null)
@@ -667,7 +667,7 @@ namespace Qualeno.FileSelect
             }
         }
 
-        unsafe public void OnDoubleClickItemList(std.ab* strSelectedItem)
+        unsafe public void OnDoubleClickItemList(std.wstring* strSelectedItem)
         {
             //null チェック
             if ((object)m_FileList != null)
@@ -823,7 +823,7 @@ namespace Qualeno.FileSelect
     public interface IFileOpenManagerUpdate
     {
         /* as 選択エントリーの変更 */
-        unsafe void OnChangeSelectedItemList(std.ab* strSelectedItem);
+        unsafe void OnChangeSelectedItemList(std.wstring* strSelectedItem);
     }
 
     // フレームワーク側の操作用

@@ -21,7 +21,7 @@ namespace Qualeno.FileSelect
         /// it inline from byte 0. The layout is the same on x86 and x64.
         /// </summary>
         [StructLayout(LayoutKind.Explicit, Size = 24)]
-        public unsafe struct ab
+        public unsafe struct wstring
         {
             [FieldOffset(0)] public char* m_pText;
             [FieldOffset(0)] public fixed char m_Buf[8];
@@ -189,8 +189,8 @@ namespace Qualeno.FileSelect
             Marshal.FreeHGlobal((IntPtr)p);
         }
 
-        #region std.ab
-        internal static std.ab* InitString(std.ab* pStr, string text)
+        #region std.wstring
+        internal static std.wstring* InitString(std.wstring* pStr, string text)
         {
             uint length = (uint)text.Length;
             pStr->m_nSize = length;
@@ -204,7 +204,7 @@ namespace Qualeno.FileSelect
             return pStr;
         }
 
-        internal static void FreeString(std.ab* pStr)
+        internal static void FreeString(std.wstring* pStr)
         {
             if (8u <= pStr->m_nCapacity)
             {
@@ -585,7 +585,7 @@ namespace Qualeno.FileSelect
             item.pszText = pName;
             item.cchTextMax = (int)MAX_PATH;
             SendMessageW(p->m_hList, LVM_GETITEMTEXTW, (IntPtr)iItem, (IntPtr)(&item));
-            std.ab str;
+            std.wstring str;
             InitString(&str, Path.Combine(new string(p->m_pDirectory), new string(pName)));
             try
             {

@@ -30,13 +30,13 @@ namespace Qualeno.FileSelect.Tests
         }
 
         // The managed classes allocate 12 bytes for a CCreateWindow and 68 for a CFileSelectOpetion,
-        // and read a std.ab's capacity at byte 20.
+        // and read a std.wstring's capacity at byte 20.
         [Fact]
         public unsafe void NativeObjectsFitTheBlocksAllocatedForThem()
         {
             Assert.True(sizeof(CCreateWindow) <= 12);
             Assert.True(sizeof(CFileSelectOpetion) <= 68);
-            Assert.Equal(20, (int)Marshal.OffsetOf(typeof(std.ab), "m_nCapacity"));
+            Assert.Equal(20, (int)Marshal.OffsetOf(typeof(std.wstring), "m_nCapacity"));
         }
 
         // Before the load there are no windows: the option keeps the folder and the filter, and
