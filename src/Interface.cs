@@ -645,25 +645,21 @@ namespace Qualeno.FileSelect
             //null チェック
             if ((object)m_FileList != null)
             {
-                // The native string object keeps its capacity 20 bytes in; a capacity of 8 or more
-                // means the text sits in a heap buffer whose pointer is stored at offset 0,
-                // otherwise the characters are stored inline at the start of the object. For
-                // example, a capacity of 7 reads the text in place, while 15 follows the pointer.
-                uint capacity = *(uint*)((byte*)strSelectedItem + 20);
+                // A capacity of 8 or more means the text sits in a heap buffer, otherwise the
+                // characters are stored inline at the start of the object.
                 char* pText;
-                if (8u <= capacity)
+                if (8u <= strSelectedItem->m_nCapacity)
                 {
-                    pText = *(char**)strSelectedItem;
+                    pText = strSelectedItem->m_pText;
                 }
                 else
                 {
-                    pText = ((char*)strSelectedItem);
+                    pText = strSelectedItem->m_Buf;
                 }
                 // The String constructor copies up to the first null character, so the native
                 // buffer must be null-terminated and must stay valid only for the length of this
                 // call.
-                System.String selectedItem = new System.String(pText);
-                m_FileList.SelectedItem = selectedItem;
+                m_FileList.SelectedItem = new System.String(pText);
             }
         }
 
@@ -672,22 +668,20 @@ namespace Qualeno.FileSelect
             //null チェック
             if ((object)m_FileList != null)
             {
-                // Same layout rule as the selection callback: capacity at byte offset 20, pointer
-                // at offset 0 when it is 8 or more, inline text below 8.
-                uint capacity = *(uint*)((byte*)strSelectedItem + 20);
+                // Same rule as the selection callback: a heap buffer when the capacity is 8 or
+                // more, inline text below 8.
                 char* pText;
-                if (8u <= capacity)
+                if (8u <= strSelectedItem->m_nCapacity)
                 {
-                    pText = *(char**)strSelectedItem;
+                    pText = strSelectedItem->m_pText;
                 }
                 else
                 {
-                    pText = ((char*)strSelectedItem);
+                    pText = strSelectedItem->m_Buf;
                 }
-                System.String selectedItem = new System.String(pText);
                 // Setting the property raises DoubleClickChanged synchronously, so handlers run on
                 // the native caller's thread before this method returns.
-                m_FileList.DoubleClickItem = selectedItem;
+                m_FileList.DoubleClickItem = new System.String(pText);
             }
         }
 
