@@ -92,8 +92,8 @@ namespace Qualeno.FileSelect
             if (pOption != null)
             {
                 Module1.ReleaseOption(pOption);
-                Module1.delete((void*)pOption);
-                this.m_pFileSelectOpetion = (CFileSelectOpetion*)System.IntPtr.Zero.ToPointer();
+                Module1.delete(pOption);
+                this.m_pFileSelectOpetion = null;
             }
         }
 

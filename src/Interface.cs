@@ -61,7 +61,7 @@ namespace Qualeno.FileSelect
         public unsafe  CFileList()
         {
             this.m_ListWindowCreate = null;
-            this.m_hWnd = (HWND__*)System.IntPtr.Zero.ToPointer();
+            this.m_hWnd = null;
             this.m_SelectedItem = String.Empty;
             this.m_DoubleClickItem = String.Empty;
             this.m_pWindowUpdate = null;
@@ -77,7 +77,7 @@ namespace Qualeno.FileSelect
                 }
                 catch
                 {
-                    Module1.delete((void*)pCreate);
+                    Module1.delete(pCreate);
                     throw;
                 }
             }
@@ -102,14 +102,14 @@ namespace Qualeno.FileSelect
             if (hWnd != null)
             {
                 Module1.DestroyWindow(hWnd);
-                this.m_hWnd = (HWND__*)System.IntPtr.Zero.ToPointer();
+                this.m_hWnd = null;
             }
             CCreateWindow* pCreate = this.m_ListWindowCreate;
             if (pCreate != null)
             {
                 Module1.ReleaseCreateWindow(pCreate);
-                Module1.delete((void*)pCreate);
-                this.m_ListWindowCreate = (CCreateWindow*)System.IntPtr.Zero.ToPointer();
+                Module1.delete(pCreate);
+                this.m_ListWindowCreate = null;
             }
         }
 
@@ -391,7 +391,7 @@ namespace Qualeno.FileSelect
         public unsafe CFileTree()
         {
             this.m_TreeWindowCreate = null;
-            this.m_hWnd = (HWND__*)System.IntPtr.Zero.ToPointer();
+            this.m_hWnd = null;
             this.m_pWindowUpdate = null;
             this.m_SelectedItem = null;
             try
@@ -403,7 +403,7 @@ namespace Qualeno.FileSelect
                 }
                 catch
                 {
-                    Module1.delete((void*)pCreate);
+                    Module1.delete(pCreate);
                     throw;
                 }
             }
@@ -426,14 +426,14 @@ namespace Qualeno.FileSelect
             if (hWnd != null)
             {
                 Module1.DestroyWindow(hWnd);
-                this.m_hWnd = (HWND__*)System.IntPtr.Zero.ToPointer();
+                this.m_hWnd = null;
             }
             CCreateWindow* pCreate = this.m_TreeWindowCreate;
             if (pCreate != null)
             {
                 Module1.ReleaseCreateWindow(pCreate);
-                Module1.delete((void*)pCreate);
-                this.m_TreeWindowCreate = (CCreateWindow*)System.IntPtr.Zero.ToPointer();
+                Module1.delete(pCreate);
+                this.m_TreeWindowCreate = null;
             }
         }
 
@@ -607,7 +607,7 @@ namespace Qualeno.FileSelect
             }
             catch
             {
-                Module1.delete((void*)pOption);
+                Module1.delete(pOption);
                 throw;
             }
 
@@ -643,7 +643,7 @@ namespace Qualeno.FileSelect
         unsafe public void OnChangeSelectedItemList(std.wstring* strSelectedItem)
         {
             //null チェック
-            if ((object)m_FileList != null)
+            if (m_FileList != null)
             {
                 // A capacity of 8 or more means the text sits in a heap buffer, otherwise the
                 // characters are stored inline at the start of the object.
@@ -666,7 +666,7 @@ namespace Qualeno.FileSelect
         unsafe public void OnDoubleClickItemList(std.wstring* strSelectedItem)
         {
             //null チェック
-            if ((object)m_FileList != null)
+            if (m_FileList != null)
             {
                 // Same rule as the selection callback: a heap buffer when the capacity is 8 or
                 // more, inline text below 8.
@@ -750,7 +750,7 @@ namespace Qualeno.FileSelect
             catch
             {
                 // A file that can't be opened leaves the proxy null.
-                Module1.delete((void*)pShellProxy);
+                Module1.delete(pShellProxy);
             }
         }
 
@@ -765,8 +765,8 @@ namespace Qualeno.FileSelect
             if (pShellProxy != null)
             {
                 Module1.CloseMusicFile(pShellProxy);
-                Module1.delete((void*)pShellProxy);
-                this.m_pShellProxy = (CShellProxy*)System.IntPtr.Zero.ToPointer();
+                Module1.delete(pShellProxy);
+                this.m_pShellProxy = null;
             }
         }
 
