@@ -211,8 +211,7 @@ namespace Qualeno.FileSelect
         {
             HandleRef hwndResult = new HandleRef(this, System.IntPtr.Zero);
             //引数用変数宣言
-            IntPtr pHandleRef = hwndParent.Handle;
-            HWND__* pHandle = ((HWND__*)pHandleRef.ToPointer());
+            HWND__* pHandle = (HWND__*)hwndParent.Handle.ToPointer();
 
             // A nonzero result from creation means failure; a zero handle is then returned to WPF
             // and m_hWnd stays unset.
@@ -222,8 +221,7 @@ namespace Qualeno.FileSelect
             }
 
             HWND__* hWndCreated = Module1.GetHostWindow(m_ListWindowCreate);
-            System.IntPtr pCreated = new System.IntPtr(hWndCreated);
-            hwndResult = new HandleRef(this, pCreated);
+            hwndResult = new HandleRef(this, new IntPtr(hWndCreated));
             this.m_hWnd = hWndCreated;
             return hwndResult;
 
@@ -232,9 +230,7 @@ namespace Qualeno.FileSelect
 
         protected unsafe override void DestroyWindowCore(HandleRef hwnd)
         {
-            //引数用変数宣言
-            IntPtr pHandle = hwnd.Handle;
-            Module1.DestroyWindow((HWND__*)pHandle.ToPointer());
+            Module1.DestroyWindow((HWND__*)hwnd.Handle.ToPointer());
         }
 
         protected override void OnWindowPositionChanged(System.Windows.Rect rcBoundingBox)
@@ -484,8 +480,7 @@ namespace Qualeno.FileSelect
         {
             HandleRef hwndResult = new HandleRef(this, System.IntPtr.Zero);
             //引数用変数宣言
-            IntPtr pHandleRef = hwndParent.Handle;
-            HWND__* pHandle = ((HWND__*)pHandleRef.ToPointer());
+            HWND__* pHandle = (HWND__*)hwndParent.Handle.ToPointer();
             // The tree sets this flag on its creator before creating the window; the list does
             // not.
             Module1.SetTree(m_TreeWindowCreate, true);
@@ -494,8 +489,7 @@ namespace Qualeno.FileSelect
                 return hwndResult;
             }
             HWND__* hWndCreated = Module1.GetHostWindow(m_TreeWindowCreate);
-            System.IntPtr pCreated = new System.IntPtr(hWndCreated);
-            hwndResult = new HandleRef(this, pCreated);
+            hwndResult = new HandleRef(this, new IntPtr(hWndCreated));
             this.m_hWnd = hWndCreated;
             return hwndResult;
 
@@ -504,9 +498,7 @@ namespace Qualeno.FileSelect
 
         protected unsafe override void DestroyWindowCore(HandleRef hwnd)
         {
-            //引数用変数宣言
-            IntPtr pHandle = hwnd.Handle;
-            Module1.DestroyWindow((HWND__*)pHandle.ToPointer());
+            Module1.DestroyWindow((HWND__*)hwnd.Handle.ToPointer());
         }
 
         protected override void OnWindowPositionChanged(System.Windows.Rect rcBoundingBox)
