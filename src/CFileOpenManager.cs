@@ -110,8 +110,8 @@ namespace Qualeno.FileSelect
         {
             if (errorId != 0)
             {
-                GlobalObjects.g_MusicParam.ErrorId = errorId;
-                GlobalObjects.g_MusicHandler.raise_OnErrorHandler(this, GlobalObjects.g_MusicParam);
+                GlobalObjects.g_ErrorParam.ErrorId = errorId;
+                GlobalObjects.g_ErrorNotifyHandler.raise_OnErrorHandler(this, GlobalObjects.g_ErrorParam);
             }
         }
     }

@@ -582,11 +582,11 @@ namespace Qualeno.FileSelect
             this.m_FileList = null;
             this.m_pFileSelectOpetion = null;
             //エラー通知オブジェクト生成
-            if (null == GlobalObjects.g_MusicHandler)
+            if (null == GlobalObjects.g_ErrorNotifyHandler)
             {
-                GlobalObjects.g_MusicHandler = new ErrorNotifyHandler();
-                GlobalObjects.g_MusicHandler.OnErrorHandler += new ErrorHandler(OnErrorRaise);
-                GlobalObjects.g_MusicParam = new ErrorEventArgs();
+                GlobalObjects.g_ErrorNotifyHandler = new ErrorNotifyHandler();
+                GlobalObjects.g_ErrorNotifyHandler.OnErrorHandler += new ErrorHandler(OnErrorRaise);
+                GlobalObjects.g_ErrorParam = new ErrorEventArgs();
             }
             // Raw native allocation of 68 bytes, then initialised in place; if initialisation
             // throws, the block is freed here so it does not leak.
@@ -1063,7 +1063,7 @@ namespace Qualeno.FileSelect
     {
         public GlobalObjects() { }
 
-        static public ErrorNotifyHandler g_MusicHandler = null;
-        static public ErrorEventArgs    g_MusicParam = null;
+        static public ErrorNotifyHandler g_ErrorNotifyHandler = null;
+        static public ErrorEventArgs    g_ErrorParam = null;
     }
 }
