@@ -30,7 +30,7 @@ namespace Qualeno.FileSelect
 
         #region IDisposable メンバー
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
@@ -267,7 +267,7 @@ namespace Qualeno.FileSelect
 
         #region IDisposable メンバー
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool e)
+        protected override void Dispose(bool e)
         {
             if (e)
             {
@@ -325,7 +325,7 @@ namespace Qualeno.FileSelect
 
         #region IDisposable メンバー
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
@@ -359,7 +359,7 @@ namespace Qualeno.FileSelect
 
         #region IDisposable メンバー
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
@@ -540,7 +540,7 @@ namespace Qualeno.FileSelect
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool e)
+        protected override void Dispose(bool e)
         {
             if (e)
             {
@@ -703,7 +703,7 @@ namespace Qualeno.FileSelect
 
         #region IDisposable メンバー
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool e)
+        protected void Dispose(bool e)
         {
             if (e)
             {
@@ -777,7 +777,7 @@ namespace Qualeno.FileSelect
 
         #region IDisposable メンバー
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool e)
+        protected virtual void Dispose(bool e)
         {
             if (e)
             {
@@ -896,7 +896,7 @@ namespace Qualeno.FileSelect
         }
 
         #region IDisposable メンバー
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
@@ -994,7 +994,7 @@ namespace Qualeno.FileSelect
 
         #region IDisposable メンバー
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
