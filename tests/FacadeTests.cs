@@ -30,7 +30,7 @@ namespace Qualeno.FileSelect.Tests
         }
 
         // The managed classes allocate 12 bytes for a CCreateWindow and 68 for a CFileSelectOpetion,
-        // and read a std.wstring's capacity at byte 20.
+        // and a std.wstring keeps its capacity at byte 20, as the native string does.
         [Fact]
         public unsafe void NativeObjectsFitTheBlocksAllocatedForThem()
         {
